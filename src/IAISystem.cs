@@ -1,0 +1,9 @@
+using GGECS;
+
+namespace BRANETEC
+{
+    interface IAISystem
+    {
+        void SetCreateSimActiveEntityQueryDelegate(CreateEntityQueryDelegate createEntityQuery);
+    }
+}
