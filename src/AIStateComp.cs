@@ -7,7 +7,8 @@ namespace BRANETEC
     /// <summary>
     /// These need to be structs or byte array comps copyable for NBurst to be able to copy into the Tuple of the System' state comp lookups.
     /// </summary>
-    public interface IAIStateComp { }
+    public interface IAIStateComp : IAIStateBase { }
+    public interface IAIStateBase : IECSComponent { }
     /// <summary>
     /// Implementers must store completeFor as given; SetCompleted uses it to find the running state
     /// and its bit.

@@ -1,8 +1,6 @@
 using GGECS.Parameters;
 using Sirenix.OdinInspector;
 using GGECS.Unity;
-using GGECS.Unity.Parameters;
-using GGUtil.Unity.Editor;
 using BRANETEC.Unity;
 
 namespace BRANETEC

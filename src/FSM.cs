@@ -1,11 +1,7 @@
 using GGECS;
-using GGECS.Components;
 using GGECS.Parameters;
 using GGECS.Unity;
-using GGECS.Unity.Components;
-using GGECS.Unity.Parameters;
 using GGUtil.Misc;
-using GGUtil.Unity.ReferenceAssets;
 using System;
 using System.ComponentModel;
 using UnityEngine;

@@ -1,10 +1,7 @@
 using GGECS;
 using GGUtil.Misc;
-using GGECS.Components;
 using GGECS.Parameters;
 using GGECS.Unity;
-using GGECS.Unity.Parameters;
-using GGUtil.Unity.ReferenceAssets;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using System;

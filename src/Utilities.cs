@@ -1,11 +1,7 @@
-using GGECS.Components;
 using GGECS.Parameters;
 using GGECS.Unity;
-using GGECS.Unity.Components;
-using GGECS.Unity.Parameters;
 using GGUtil.Containers;
 using GGUtil.Misc;
-using GGUtil.Unity.ReferenceAssets;
 using Sirenix.OdinInspector;
 using System;
 using UnityEngine;

@@ -7,9 +7,6 @@ using UnityEngine;
 using Unity.Mathematics;
 using UnityEngine.Serialization;
 using GGUtil.Misc;
-using GGECS.Components;
-using GGUtil.Unity.ReferenceAssets;
-using GGECS.Unity.Parameters;
 using GGECS.Unity;
 using Sirenix.OdinInspector;
 
@@ -301,7 +298,7 @@ namespace BRANETEC
                     {
                         case ECSParameterValueType.Int:
                         {
-                            if(evaluationType == UtilityConsiderationEvaluationType.Equals)
+                            if(evaluationType == UtilityConsiderationEvaluationType.Equality)
                             {
                                 return parameterData.parameter.AsInt() == data ? value2 : value1;
                             }

@@ -2,8 +2,6 @@ namespace BRANETEC.Unity
 {
     using System. Collections. Generic;
 
-    using BRANETEC.SourceGen;
-
     using GGECS;
 
     using GGUtil.Containers;

@@ -104,14 +104,14 @@ namespace BRANETEC.Unity
         private bool ShowInt()
         {
             return conditionType == FSMConditionType.Parameter && AIUtil.DoesParameterExist(parameterDesc) &&
-                   AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Normal && AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Int
+                   AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Parameter && AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Int
                     && !AIUtil.IsEnumParameter(parameterDesc);
         }
 
         private bool ShowBool()
         {
             return conditionType == FSMConditionType.Parameter && AIUtil.DoesParameterExist(parameterDesc) &&
-                   AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Normal &&
+                   AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Parameter &&
                    AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Bool;
         }
 
@@ -169,7 +169,7 @@ namespace BRANETEC.Unity
         private bool ShowIntEnumValue()
         {
             return AIUtil.DoesParameterExist(parameterDesc) &&
-                AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Normal && AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Int
+                AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Parameter && AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Int
                 && AIUtil.IsEnumParameter(parameterDesc);
         }
 

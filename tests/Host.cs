@@ -1,0 +1,74 @@
+using BRANETEC;
+using GGECS;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BRANETEC.Tests
+{
+    public struct Idle : IAIStateComp { public int value; }
+    public struct Walk : IAIStateComp { public int value; }
+    public struct Run : IAIStateComp { public int value; }
+
+    /// <summary>
+    /// Does the host's part: a started world with an AI manager, and entities that run a machine.
+    /// </summary>
+    class Host
+    {
+        public readonly ECSWorld world = new ECSWorld();
+        public readonly AIManager ai;
+
+        public Host(float deltaTime = 0.25f, System.Action<ECSWorld> beforeStart = null)
+        {
+            ai = new AIManager(world, deltaTime, false);
+            beforeStart?.Invoke(world);
+            world.Start();
+        }
+
+        public ECSEntity Spawn(FSMId id)
+        {
+            var controller = new AIControllerComp();
+            controller.SetStartingMachine(id);
+            return Spawn(controller);
+        }
+
+        public ECSEntity Spawn(UtilityId id)
+        {
+            var controller = new AIControllerComp();
+            controller.SetStartingMachine(id);
+            return Spawn(controller);
+        }
+
+        public ECSEntity Spawn(AIControllerComp controller)
+        {
+            var entity = world.entityManager.CreateEntity();
+            world.entityManager.SetComponent(entity, controller);
+            return entity;
+        }
+
+        public void Update(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+                ai.Update();
+        }
+
+        public bool Has<T>(ECSEntity entity) where T : struct => world.entityManager.HasComponent<T>(entity);
+        public AIControllerComp Controller(ECSEntity entity) => world.entityManager.GetComponent<AIControllerComp>(entity);
+
+        public static StateDesc State<T>(int id, T comp) where T : struct, IAIStateComp
+        {
+            var state = new StateDesc(id);
+            state.AddStateComponent(comp);
+            return state;
+        }
+
+        public static FSMDescTransition After(float seconds)
+        {
+            var condition = new FSMDescCondition { conditionType = FSMConditionType.Duration };
+            condition.SetFloat(seconds);
+            var transition = new FSMDescTransition();
+            transition.AddCondition(condition);
+            return transition;
+        }
+    }
+}
