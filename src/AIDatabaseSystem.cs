@@ -327,7 +327,7 @@ namespace BRANETEC {
         } else {
           switch (valueType) {
             case ECSParameterValueType.Int:
-              condition.value       = math.asint(desc.floatValue);
+              condition.value       = desc.intValue;
               break;
             case ECSParameterValueType.BitArray:
               condition.value       = desc.intValue;

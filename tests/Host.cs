@@ -1,5 +1,6 @@
 using BRANETEC;
 using GGECS;
+using GGECS.Parameters;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -66,9 +67,28 @@ namespace BRANETEC.Tests
         {
             var condition = new FSMDescCondition { conditionType = FSMConditionType.Duration };
             condition.SetFloat(seconds);
+            return When(condition);
+        }
+
+        public static FSMDescTransition When(params FSMDescCondition[] conditions)
+        {
             var transition = new FSMDescTransition();
-            transition.AddCondition(condition);
+            foreach (var condition in conditions)
+                transition.AddCondition(condition);
             return transition;
+        }
+
+        /// <summary>
+        /// A parameter condition on machine slot index, or on a database name.
+        /// </summary>
+        public static FSMDescCondition Param(int index, ECSCompareType compareType, string name = null)
+        {
+            return new FSMDescCondition
+            {
+                conditionType = FSMConditionType.Parameter,
+                compareType   = compareType,
+                parameterDesc = new ParameterDesc { isDatabaseParameter = name != null, parameterName = name ?? "", machineIndex = index }
+            };
         }
     }
 }
