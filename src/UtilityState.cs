@@ -313,6 +313,7 @@ namespace BRANETEC
                         {
                             return curve.Evaluate((parameterData.parameter.AsFloat() - value1) / (value2 - value1));
                         }
+                        case ECSParameterValueType.Trigger:
                         case ECSParameterValueType.Bool:
                         {
                             return parameterData.parameter.AsBool() ? value2 : value1;

@@ -10,6 +10,7 @@ namespace BRANETEC.Tests
     public struct Idle : IAIStateComp { public int value; }
     public struct Walk : IAIStateComp { public int value; }
     public struct Run : IAIStateComp { public int value; }
+    public struct Chore : IAICompletableStateComp { public AICompleteFor completeFor { get; set; } }
 
     /// <summary>
     /// Does the host's part: a started world with an AI manager, and entities that run a machine.
@@ -76,6 +77,36 @@ namespace BRANETEC.Tests
             foreach (var condition in conditions)
                 transition.AddCondition(condition);
             return transition;
+        }
+
+        public static UtilityDescEvaluator Evaluator(params UtilityDescConsideration[] considerations)
+        {
+            var evaluator = new UtilityDescEvaluator();
+            foreach (var consideration in considerations)
+                evaluator.AddConsideration(consideration);
+            return evaluator;
+        }
+
+        /// <summary>
+        /// Scores equalsScore when the database parameter equals value, else doesNotEqualsScore.
+        /// </summary>
+        public static UtilityDescIntEqualityConsideration IntEquals(string name, int value, float equalsScore = 1, float doesNotEqualsScore = 0)
+        {
+            return new UtilityDescIntEqualityConsideration
+            {
+                parameterDesc      = new ParameterDesc { parameterName = name },
+                value              = value,
+                equalsScore        = equalsScore,
+                doesNotEqualsScore = doesNotEqualsScore,
+                missingScore       = doesNotEqualsScore
+            };
+        }
+
+        public void SetGlobal(ECSParameterId id, int value)
+        {
+            var parameter = new ECSParameter();
+            parameter.SetInt(value);
+            world.GetSystem<ParameterSystem>().SetGlobalParameter(id, parameter);
         }
 
         /// <summary>
