@@ -10,7 +10,9 @@ namespace BRANETEC.Tests
     public struct Idle : IAIStateComp { public int value; }
     public struct Walk : IAIStateComp { public int value; }
     public struct Run : IAIStateComp { public int value; }
-    public struct Chore : IAICompletableStateComp { public AICompleteFor completeFor { get; set; } }
+    public struct Rest : IAIStateComp { public int value; }
+    public struct Chore : IAICompletableStateComp { public int progress; public AICompleteFor completeFor { get; set; } }
+    public struct Errand : IAICompletableStateComp { public AICompleteFor completeFor { get; set; } }
 
     /// <summary>
     /// Does the host's part: a started world with an AI manager, and entities that run a machine.
@@ -100,6 +102,16 @@ namespace BRANETEC.Tests
                 doesNotEqualsScore = doesNotEqualsScore,
                 missingScore       = doesNotEqualsScore
             };
+        }
+
+        /// <summary>
+        /// What a game system does when a completable component's work is done.
+        /// </summary>
+        public void Complete<T>(ECSEntity entity) where T : struct, IAICompletableStateComp
+        {
+            var controller = Controller(entity);
+            controller.SetCompleted(world.entityManager.GetComponent<T>(entity));
+            world.entityManager.SetComponent(entity, controller);
         }
 
         public void SetGlobal(ECSParameterId id, int value)
