@@ -100,7 +100,7 @@ namespace BRANETEC.Tests
         public void EnterAndExitJobsRunOnceForEachEntityThatEnteredOrLeftTheirState()
         {
             var log  = new List<string>();
-            var host = new Host(0.25f, world => world.CreateSystem<Reactions>(log));
+            var host = new Host(0.25f, h => h.world.CreateSystem<Reactions>(log));
             var fsm  = new FSMDesc(500);
             var idle = Host.State(501, new Idle());
             var walk = Host.State(502, new Walk());
@@ -128,11 +128,11 @@ namespace BRANETEC.Tests
         public void SystemsRunInTheOrderOfTheirAttributeExitsBeforeEnters()
         {
             var log  = new List<string>();
-            var host = new Host(0.25f, world =>
+            var host = new Host(0.25f, h =>
             {
-                world.CreateSystem<LateReactions>(log);
-                world.CreateSystem<Reactions>(log);
-                world.CreateSystem<EarlyReactions>(log);
+                h.world.CreateSystem<LateReactions>(log);
+                h.world.CreateSystem<Reactions>(log);
+                h.world.CreateSystem<EarlyReactions>(log);
             });
 
             host.Update();

@@ -22,10 +22,10 @@ namespace BRANETEC.Tests
         public readonly ECSWorld world = new ECSWorld();
         public readonly AIManager ai;
 
-        public Host(float deltaTime = 0.25f, System.Action<ECSWorld> beforeStart = null)
+        public Host(float deltaTime = 0.25f, System.Action<Host> beforeStart = null)
         {
             ai = new AIManager(world, deltaTime, false);
-            beforeStart?.Invoke(world);
+            beforeStart?.Invoke(this);
             world.Start();
         }
 
