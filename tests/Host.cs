@@ -29,6 +29,13 @@ namespace BRANETEC.Tests
             world.Start();
         }
 
+        public Host(ECSWorld world, AIManager ai)
+        {
+            this.world = world;
+            this.ai    = ai;
+            world.Start();
+        }
+
         public ECSEntity Spawn(FSMId id)
         {
             var controller = new AIControllerComp();

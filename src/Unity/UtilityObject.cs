@@ -117,10 +117,10 @@ namespace BRANETEC.Unity
                                             switch (AIUtil.GetParameterType(cObject.parameterDesc, this))
                                             {
                                                 case ECSParameterValueType.Trigger:
-                                                    // Triggers reuse missingScore as the not-triggered
-                                                    // score and score2 as the triggered score; the
-                                                    // inspector hides missingScore for triggers.
-                                                    con = new UtilityDescTriggerConsideration() { parameterDesc = cObject.parameterDesc, compoundSecondaryId = cObject.secondaryId, notTriggeredScore = cObject.missingScore, triggeredScore = cObject.score2 };
+                                                    // Triggers take score1 as the not-triggered score
+                                                    // and score2 as the triggered score, as the
+                                                    // inspector labels them.
+                                                    con = new UtilityDescTriggerConsideration() { parameterDesc = cObject.parameterDesc, compoundSecondaryId = cObject.secondaryId, notTriggeredScore = cObject.score1, triggeredScore = cObject.score2 };
                                                     break;
                                                 case ECSParameterValueType.Float:
                                                     con = new UtilityDescFloatConsideration() { parameterDesc = cObject.parameterDesc, compoundSecondaryId = cObject.secondaryId, minValue = cObject.minFloat, maxValue = cObject.maxFloat, missingScore = cObject.missingScore, curve = cObject.curve };
