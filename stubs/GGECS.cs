@@ -34,7 +34,6 @@ namespace GGECS
         public bool Equals(ECSEntity other) => index == other.index && version == other.version;
         public override bool Equals(object obj) => obj is ECSEntity other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(index, version);
-        public override string ToString() => $"Entity {index}/{version}";
     }
 
     /// <summary>
@@ -117,11 +116,10 @@ namespace GGECS
     public struct CompType
     {
         public ECSComponentId compId;
-        public bool isReadOnly;
 
         public static CompType ReadWrite(Type type) => new CompType { compId = ECSComponentId.GetId(type) };
-        public static CompType ReadWrite<T>() => new CompType { compId = ECSComponentId.GetId<T>() };
-        public static CompType ReadOnly<T>() => new CompType { compId = ECSComponentId.GetId<T>(), isReadOnly = true };
+        public static CompType ReadWrite<T>() => ReadWrite(typeof(T));
+        public static CompType ReadOnly<T>() => ReadWrite(typeof(T));
     }
 
     /// <summary>
@@ -145,12 +143,7 @@ namespace GGECS
 
     public class EntityQueryDesc
     {
-        public readonly CompType[] types;
-
-        public EntityQueryDesc(params CompType[] types)
-        {
-            this.types = types;
-        }
+        public EntityQueryDesc(params CompType[] types) { }
     }
 
     /// <summary>
@@ -201,7 +194,7 @@ namespace GGECS
             return entity;
         }
 
-        public ECSEntity CreateEntity(NativeCreateEntityDesc desc)
+        internal ECSEntity CreateEntity(NativeCreateEntityDesc desc)
         {
             ECSEntity entity = CreateEntity();
             foreach (ECSComponentId id in desc.archetype.comps)
@@ -329,7 +322,7 @@ namespace GGECS
         public void Dispose() => _queue.items.Clear();
     }
 
-    public struct EntityCommand
+    internal struct EntityCommand
     {
         public ECSEntity entity;
         public ECSComponentId id;

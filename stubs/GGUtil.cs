@@ -391,7 +391,7 @@ namespace GGUtil.Serialization
     /// <summary>
     /// Writes unmanaged values as their raw bytes, one after another.
     /// </summary>
-    public class BinaryValueWriter : ISerializationWriter
+    internal class BinaryValueWriter : ISerializationWriter
     {
         private readonly MemoryStream _stream = new MemoryStream();
 
@@ -403,7 +403,7 @@ namespace GGUtil.Serialization
         public byte[] ToArray() => _stream.ToArray();
     }
 
-    public class BinaryValueReader : ISerializationReader
+    internal class BinaryValueReader : ISerializationReader
     {
         private readonly byte[] _data;
         private int _position;

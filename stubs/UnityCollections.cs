@@ -9,8 +9,6 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid,
-        None,
         Temp,
         TempJob,
         Persistent,
@@ -31,7 +29,6 @@ namespace Unity.Collections
             this.items = items;
         }
 
-        public bool IsCreated => items != null;
         public int Length => items.Length;
 
         public T this[int index]
@@ -57,7 +54,6 @@ namespace Unity.Collections
             items = new List<T>(capacity);
         }
 
-        public bool IsCreated => items != null;
         public int Length => items.Count;
 
         public T this[int index]
@@ -91,8 +87,6 @@ namespace Unity.Collections
             map = new Dictionary<TKey, TValue>(capacity);
         }
 
-        public bool IsCreated => map != null;
-
         public TValue this[TKey key]
         {
             get => map[key];
@@ -103,12 +97,6 @@ namespace Unity.Collections
 
         public bool TryGetValue(TKey key, out TValue value)
         {
-            if (map == null)
-            {
-                value = default;
-                return false;
-            }
-
             return map.TryGetValue(key, out value);
         }
 

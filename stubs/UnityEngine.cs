@@ -119,8 +119,6 @@ namespace UnityEngine.Profiling
 {
     public class CustomSampler
     {
-        public string name { get; private set; }
-
-        public static CustomSampler Create(string name) => new CustomSampler { name = name };
+        public static CustomSampler Create(string name) => new CustomSampler();
     }
 }

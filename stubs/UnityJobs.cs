@@ -38,18 +38,12 @@ namespace Unity.Jobs.LowLevel.Unsafe
     [AttributeUsage(AttributeTargets.Interface)]
     public sealed class JobProducerTypeAttribute : Attribute
     {
-        public Type ProducerType { get; }
-
-        public JobProducerTypeAttribute(Type producerType)
-        {
-            ProducerType = producerType;
-        }
+        public JobProducerTypeAttribute(Type producerType) { }
     }
 
     public enum ScheduleMode
     {
         Run,
-        Single,
         Parallel,
     }
 

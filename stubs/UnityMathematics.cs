@@ -92,7 +92,7 @@ namespace Unity.Mathematics
     /// </summary>
     public struct Random
     {
-        public uint state;
+        private uint state;
 
         public Random(uint seed)
         {
@@ -111,7 +111,7 @@ namespace Unity.Mathematics
             return t;
         }
 
-        public uint NextUInt() => NextState() - 1u;
+        public uint NextUInt() => NextState();
         public int NextInt() => (int)NextState() ^ int.MinValue;
         public float NextFloat() => (NextState() >> 9) * (1.0f / 8388608.0f);
         public float NextFloat(float min, float max) => NextFloat() * (max - min) + min;
