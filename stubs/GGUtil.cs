@@ -28,7 +28,7 @@ namespace GGUtil
 
     public static class TypeUtil
     {
-        public static bool Implements(Type type, Type baseType) => type != baseType && baseType.IsAssignableFrom(type);
+        public static bool Implements(Type type, Type baseType) => baseType.IsAssignableFrom(type);
     }
 
     public static class AssetsLoadSettings
