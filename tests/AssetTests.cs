@@ -121,8 +121,8 @@ namespace BRANETEC.Tests
         [Fact]
         public void AUtilityAssetWithEveryConsiderationRegistersAndRuns()
         {
-            ECSParameterIdDatabase.Register("asset.float", ECSParameterValueType.Float, ECSParameterKeyType.Global);
-            ECSParameterIdDatabase.Register("asset.bool", ECSParameterValueType.Bool, ECSParameterKeyType.Global);
+            var number  = ECSParameterIdDatabase.Register("asset.float", ECSParameterValueType.Float, ECSParameterKeyType.Global);
+            var flag    = ECSParameterIdDatabase.Register("asset.bool", ECSParameterValueType.Bool, ECSParameterKeyType.Global);
             var trigger = ECSParameterIdDatabase.Register("asset.trigger", ECSParameterValueType.Trigger, ECSParameterKeyType.Global);
             var utility = Make<UtilityObject>("asset.utility");
             utility.parameter0 = new MachineObjectParameter("zero") { parameterType = ECSParameterValueType.Int };
@@ -168,8 +168,8 @@ namespace BRANETEC.Tests
                 new UtilityObjectConsideration { parameterDesc = Slot(1), evaluationType = UtilityConsiderationEvaluationType.Curve, minInt = 0, maxInt = 4, curve = line });
             var host = AssetHost();
             var parameters = host.world.GetSystem<ParameterSystem>();
-            parameters.SetGlobalParameter(ECSParameterIdDatabase.TryGetParameterId("asset.float", out var id) ? id : default, new ECSParameter { paramValue = BitConverter.SingleToInt32Bits(2f) });
-            parameters.SetGlobalParameter(ECSParameterIdDatabase.TryGetParameterId("asset.bool", out id) ? id : default, new ECSParameter { paramValue = 1 });
+            parameters.SetGlobalParameter(number, new ECSParameter { paramValue = BitConverter.SingleToInt32Bits(2f) });
+            parameters.SetGlobalParameter(flag, new ECSParameter { paramValue = 1 });
             parameters.SetGlobalParameter(trigger, new ECSParameter { paramValue = 0 });
             var entity = Bake(host, utility);
 
