@@ -364,9 +364,10 @@ namespace BRANETEC {
 
     /// <summary>
     /// Unlike the other Add methods, this merges into an existing override set and replaces entries
-    /// for repeated state ids, and it does not complete running jobs first.
+    /// for repeated state ids.
     /// </summary>
     public AIOverrideId AddOverride(OverrideDesc desc) {
+      world.CompleteAllJobs();
       if (!_overrides.TryGetValue(desc.id, out var dict)) {
         dict                    = new UnsafeNativeHashMap<AIStateId, AIMachine>(8, Allocator.Persistent);
         _overrides[desc.id] = dict;

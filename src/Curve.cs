@@ -107,8 +107,8 @@ namespace BRANETEC
             // The out weight is used only when weightedMode is above 1; otherwise the default
             // one-third handle applies.
             float weightedOut = (int)keyframe.weightedMode > 1 ? keyframe.outWeight : 1.0f / 3.0f;
-            // The in weight is used when weightedMode is above 0.
-            float weightedIn = (int)nextKeyframe.weightedMode > 0 ? nextKeyframe.inWeight : 1.0f / 3.0f;
+            // The in weight is used only when weightedMode is In or Both.
+            float weightedIn = ((int)nextKeyframe.weightedMode & 1) != 0 ? nextKeyframe.inWeight : 1.0f / 3.0f;
 
             // res and diff act as the lower and upper bounds of t, starting at 0 and 1, passed as
             // tBottom and tTop; prevDiff is the error.

@@ -25,8 +25,8 @@ namespace BRANETEC
 
             for (int i = 0; i < additionalParameters.Length; i++)
             {
-                // Additional parameters start right after the machine's own; with 8 machine slots,
-                // additional slot 0 lands at index 8.
+                // Additional parameters start right after the machine's own; with 4 machine slots,
+                // additional slot 0 lands at index 4.
                 parameters.parameters[machine.parameters.Length + i] = additionalParameters[i];
             }
         }

@@ -32,8 +32,8 @@ namespace BRANETEC.Unity
         public bool boolValue;
 
         /// <summary>
-        /// Float drops Equal, Greater and LessEqual vs GreaterEqual pairs differently: it offers
-        /// LessEqual, GreaterEqual, NotEqual and Less. Other types get an empty list.
+        /// Float leaves out Equal: it offers LessEqual, GreaterEqual, NotEqual, Less and Greater.
+        /// Other types get an empty list.
         /// </summary>
         private IEnumerable<ECSCompareType> GetValidTypes()
         {
@@ -59,6 +59,7 @@ namespace BRANETEC.Unity
                 types.Add(ECSCompareType.GreaterEqual);
                 types.Add(ECSCompareType.NotEqual);
                 types.Add(ECSCompareType.Less);
+                types.Add(ECSCompareType.Greater);
             }
 
             return types;
@@ -168,7 +169,7 @@ namespace BRANETEC.Unity
         
         private bool ShowIntEnumValue()
         {
-            return AIUtil.DoesParameterExist(parameterDesc) &&
+            return conditionType == FSMConditionType.Parameter && AIUtil.DoesParameterExist(parameterDesc) &&
                 AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Parameter && AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Int
                 && AIUtil.IsEnumParameter(parameterDesc);
         }

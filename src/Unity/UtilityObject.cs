@@ -458,7 +458,7 @@ namespace BRANETEC.Unity
 
         private bool ShowIntEnumCompare()
         {
-            return AIUtil.DoesParameterExist(parameterDesc) && AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Parameter && AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Int
+            return type == UtilityConsiderationType.Parameter && AIUtil.DoesParameterExist(parameterDesc) && AIUtil.GetAIParameterType(parameterDesc) == AIParameterType.Parameter && AIUtil.GetParameterValueType(parameterDesc) == ECSParameterValueType.Int
                 && AIUtil.IsEnumParameter(parameterDesc);
         }
 
