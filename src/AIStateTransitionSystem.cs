@@ -143,18 +143,18 @@ namespace BRANETEC
                 // The additional parameter list is kept at exactly one entry per machine, so that
                 // index i lines up with machine i. Extra entries are trimmed from the end, and
                 // missing entries are padded with default.
-                var hasAdditionalMachineParameters = fromAiAdditionalMachineParametersComp.TryGetComponent(entity, out var additionalMachineParara);
+                var hasAdditionalMachineParameters = fromAiAdditionalMachineParametersComp.TryGetComponent(entity, out var additionalMachineParameters);
 
                 if (hasAdditionalMachineParameters)
                 {
-                    while (additionalMachineParara.parameters.Count > controller.machines.Count)
+                    while (additionalMachineParameters.parameters.Count > controller.machines.Count)
                     {
-                        additionalMachineParara.parameters.RemoveAt(additionalMachineParara.parameters.Count - 1);
+                        additionalMachineParameters.parameters.RemoveAt(additionalMachineParameters.parameters.Count - 1);
                     }
 
-                    while (additionalMachineParara.parameters.Count < controller.machines.Count)
+                    while (additionalMachineParameters.parameters.Count < controller.machines.Count)
                     {
-                        additionalMachineParara.parameters.Add(default);
+                        additionalMachineParameters.parameters.Add(default);
                     }
                 }
                 
@@ -170,8 +170,8 @@ namespace BRANETEC
 
                     // Without the component, addMachineParaNew stays default, and the write-back
                     // below is thrown away.
-                    var addMachineParaExists = hasAdditionalMachineParameters && i < additionalMachineParara.parameters.Count;
-                    var addMachineParaNew = addMachineParaExists ? additionalMachineParara.parameters[i] : default;
+                    var addMachineParaExists = hasAdditionalMachineParameters && i < additionalMachineParameters.parameters.Count;
+                    var addMachineParaNew = addMachineParaExists ? additionalMachineParameters.parameters[i] : default;
                     
                     //The parameters on our machine
                     var machine = controller.machines[i];
@@ -306,7 +306,7 @@ namespace BRANETEC
 
                     if (addMachineParaExists)
                     {
-                        additionalMachineParara.parameters[i] = addMachineParaNew;
+                        additionalMachineParameters.parameters[i] = addMachineParaNew;
                     }
 
                     // Passed to machine i+1, which may be a child that Transition has just added.
@@ -316,7 +316,7 @@ namespace BRANETEC
                 if (hasAdditionalMachineParameters)
                 {
                     //Save out potential changes
-                    fromAiAdditionalMachineParametersComp.SetComponent(entity, additionalMachineParara, worldVersion);
+                    fromAiAdditionalMachineParametersComp.SetComponent(entity, additionalMachineParameters, worldVersion);
                 }
             }
 
@@ -331,39 +331,39 @@ namespace BRANETEC
 
                 for (int j = 0, setParaCount = setPara.Count; j < setParaCount; j++)
                 {
-                    var pararmSet = setPara[j];
-                    var parameter = pararmSet.parameter;
+                    var paramSet = setPara[j];
+                    var parameter = paramSet.parameter;
 
-                    var type = machineParameters.types.types[pararmSet.index];
+                    var type = machineParameters.types.types[paramSet.index];
 
                     // Frame parameters take the current aiFrame, whatever the stored value is.
                     if (type.aiParameterType == AIParameterType.Frame)
                     {
                         parameter.SetInt(aiFrame);
                     }
-                    else if (type.parameterValueType == ECSParameterValueType.Float && pararmSet.specialSet == SpecialParameterSet.Random)
+                    else if (type.parameterValueType == ECSParameterValueType.Float && paramSet.specialSet == SpecialParameterSet.Random)
                     {
                         // The random value is seeded by frame and entity, so sets made on the same
                         // frame for the same entity get the same sequence.
                         var random = MathUtil.GetRandom(aiFrame, entityBuffer.GetEntitySeed(entity));
                         parameter.SetFloat(random.NextFloat());
                     }
-                    else if (type.parameterValueType == ECSParameterValueType.Int && pararmSet.specialSet == SpecialParameterSet.Random)
+                    else if (type.parameterValueType == ECSParameterValueType.Int && paramSet.specialSet == SpecialParameterSet.Random)
                     {
                         parameter.SetInt(MathUtil.GetRandom(aiFrame, entityBuffer.GetEntitySeed(entity)).NextInt());
                     }
-                    else if (type.parameterValueType == ECSParameterValueType.Int && pararmSet.specialSet == SpecialParameterSet.Increment)
+                    else if (type.parameterValueType == ECSParameterValueType.Int && paramSet.specialSet == SpecialParameterSet.Increment)
                     {
                         //Get the amount to increment by
                         var step = parameter.AsInt();
                         //Get the existing int
-                        var value = machineParameters.GetParameter(pararmSet.index).AsInt();
+                        var value = machineParameters.GetParameter(paramSet.index).AsInt();
                         //Increment
                         parameter.SetInt(value + step);
                     }
 
                     //Set parameter
-                    machineParameters.SetParameter(pararmSet.index, parameter);
+                    machineParameters.SetParameter(paramSet.index, parameter);
                 }
             }
 
@@ -380,10 +380,10 @@ namespace BRANETEC
                 }
 
                 //We are an active state, so we need to do a check to see if we should transition
-                var sateTransitions = stateData.fsmTransitions;
-                for (int j = 0, transitionCount = sateTransitions.Count; j < transitionCount; j++)
+                var stateTransitions = stateData.fsmTransitions;
+                for (int j = 0, transitionCount = stateTransitions.Count; j < transitionCount; j++)
                 {
-                    var transition = sateTransitions[j];
+                    var transition = stateTransitions[j];
                     if (transition.Passes(entity, parameterDatabase, machineParameters, variantComp, aiFrame, deltaTime, machine.durationRunning, machine.isComplete))
                     {
                         return transition.toState;
@@ -468,35 +468,35 @@ namespace BRANETEC
                     // that check already sees these values.
                     for (int i = 0, setParaCount = setPara.Count; i < setParaCount; i++)
                     {
-                        var pararmSet = setPara[i];
-                        var parameter = pararmSet.parameter;
-                        var type = machineParameters.types.types[pararmSet.index];
+                        var paramSet = setPara[i];
+                        var parameter = paramSet.parameter;
+                        var type = machineParameters.types.types[paramSet.index];
 
                         if (type.aiParameterType == AIParameterType.Frame)
                         {
                             parameter.SetInt(aiFrame);
                         }
-                        else if (type.parameterValueType == ECSParameterValueType.Float && pararmSet.specialSet == SpecialParameterSet.Random)
+                        else if (type.parameterValueType == ECSParameterValueType.Float && paramSet.specialSet == SpecialParameterSet.Random)
                         {
                             var random = MathUtil.GetRandom(aiFrame, entityBuffer.GetEntitySeed(entity));
                             parameter.SetFloat(random.NextFloat());
                         }
-                        else if (type.parameterValueType == ECSParameterValueType.Int && pararmSet.specialSet == SpecialParameterSet.Random)
+                        else if (type.parameterValueType == ECSParameterValueType.Int && paramSet.specialSet == SpecialParameterSet.Random)
                         {
                             parameter.SetInt(MathUtil.GetRandom(aiFrame, entityBuffer.GetEntitySeed(entity)).NextInt());
                         }
-                        else if (type.parameterValueType == ECSParameterValueType.Int && pararmSet.specialSet == SpecialParameterSet.Increment)
+                        else if (type.parameterValueType == ECSParameterValueType.Int && paramSet.specialSet == SpecialParameterSet.Increment)
                         {
                             //Get the amount to increment by
                             var step = parameter.AsInt();
                             //Get the existing int
-                            var value = machineParameters.GetParameter(pararmSet.index).AsInt();
+                            var value = machineParameters.GetParameter(paramSet.index).AsInt();
                             //Increment
                             parameter.SetInt(value + step);
                         }
 
                         //Set parameter
-                        machineParameters.SetParameter(pararmSet.index, parameter);
+                        machineParameters.SetParameter(paramSet.index, parameter);
                     }
                 }
 

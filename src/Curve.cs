@@ -110,22 +110,21 @@ namespace BRANETEC
             // The in weight is used only when weightedMode is In or Both.
             float weightedIn = ((int)nextKeyframe.weightedMode & 1) != 0 ? nextKeyframe.inWeight : 1.0f / 3.0f;
 
-            // res and diff act as the lower and upper bounds of t, starting at 0 and 1, passed as
-            // tBottom and tTop; prevDiff is the error.
-            float res = 0.0f;
-            float diff = 1.0f;
-            float prevDiff = float.MaxValue;
-            float4 curveXCoords = new float4(keyframe.time, keyframe.time + weightedOut * dx, nextKeyframe.time - weightedIn * dx, nextKeyframe.time);
-            float4 xCoords = math.mul(CURVE_MATRIX, curveXCoords);
+            // The bounds of t start at 0 and 1; diff is the error.
+            float tBottom = 0.0f;
+            float tTop = 1.0f;
+            float diff = float.MaxValue;
+            float4 xCoords = new float4(keyframe.time, keyframe.time + weightedOut * dx, nextKeyframe.time - weightedIn * dx, nextKeyframe.time);
+            float4 curveXCoords = math.mul(CURVE_MATRIX, xCoords);
             // Newton refines t first; bisection then continues from the bracket if the error is
             // still above the tolerance.
-            GetTWithNewtonMethod(time, curveXCoords, xCoords, ref t, ref res, ref diff, ref prevDiff);
-            GetTWithBisectionMethod(time, xCoords, ref t, ref res, ref diff, ref prevDiff);
+            GetTWithNewtonMethod(time, xCoords, curveXCoords, ref t, ref tBottom, ref tTop, ref diff);
+            GetTWithBisectionMethod(time, curveXCoords, ref t, ref tBottom, ref tTop, ref diff);
             // Handle heights are tangent times handle length in time, so a tangent of 2 with dx 1
             // and one-third weight raises the handle by 2/3.
-            float4 curveYCoords = new float4(keyframe.value, keyframe.value + weightedOut * keyframe.outTangent * dx, nextKeyframe.value - weightedIn * nextKeyframe.inTangent * dx, nextKeyframe.value);
-            float4 yCoords = math.mul(CURVE_MATRIX, curveYCoords);
-            return CubicBezier(yCoords, t);
+            float4 yCoords = new float4(keyframe.value, keyframe.value + weightedOut * keyframe.outTangent * dx, nextKeyframe.value - weightedIn * nextKeyframe.inTangent * dx, nextKeyframe.value);
+            float4 curveYCoords = math.mul(CURVE_MATRIX, yCoords);
+            return CubicBezier(curveYCoords, t);
         }
 
         private float CubicBezier(in float4 curveMatrix, float t)
@@ -144,12 +143,12 @@ namespace BRANETEC
         /// </summary>
         private float DeCasteljauBezier(int degree, float4 coords, float t)
         {
-            float t2 = 1f - t;
+            float oneMinusT = 1f - t;
             for (int i = 1; i <= degree; i++)
             {
                 for (int j = 0; j <= degree - i; j++)
                 {
-                    coords[j] = t2 * coords[j] + t * coords[j + 1];
+                    coords[j] = oneMinusT * coords[j] + t * coords[j + 1];
                 }
             }
             return coords[0];

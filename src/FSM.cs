@@ -76,10 +76,10 @@ namespace BRANETEC
                         parameterData = machineParameters.GetECSParameterData(aiParamId);
                         // Frame parameters hold a frame number; time since then is frames elapsed
                         // times deltaTime, so 30 frames at 1/60 gives 0.5 seconds.
-                        float admittedDuration = (aiFrame - parameterData.parameter.AsInt()) * deltaTime;
+                        float elapsedDuration = (aiFrame - parameterData.parameter.AsInt()) * deltaTime;
                         // The float's bits are passed as an Int compare against value's raw bits;
                         // for non-negative floats the bit order matches numeric order.
-                        return ECSParameterUtil.CompareCondition(compareType, ECSParameterValueType.Int, admittedDuration.ReinterpretCast<float, int>(), value);
+                        return ECSParameterUtil.CompareCondition(compareType, ECSParameterValueType.Int, elapsedDuration.ReinterpretCast<float, int>(), value);
                     }
                     else
                     {

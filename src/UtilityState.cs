@@ -251,8 +251,8 @@ namespace BRANETEC
                         if (machineParameters.GetMachineParameterType(aiParamId).aiParameterType == AIParameterType.Frame)
                         {
                             parameterData = machineParameters.GetECSParameterData(aiParamId);
-                            float admittedDuration = (aiFrame - parameterData.parameter.AsInt()) * deltaTime;
-                            return curve.Evaluate(admittedDuration / value2);
+                            float elapsedDuration = (aiFrame - parameterData.parameter.AsInt()) * deltaTime;
+                            return curve.Evaluate(elapsedDuration / value2);
                         }
                         else
                         {
@@ -306,7 +306,7 @@ namespace BRANETEC
                             {
                                 // Maps value1..value2 onto 0..1 before evaluating the curve; equal
                                 // bounds divide by zero.
-                                return curve.Evaluate(((float)parameterData.parameter.AsInt() - value1) / (value2 - value1));
+                                return curve.Evaluate((parameterData.parameter.AsInt() - value1) / (value2 - value1));
                             }
                         }
                         case ECSParameterValueType.Float:
