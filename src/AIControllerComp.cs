@@ -83,11 +83,11 @@ namespace BRANETEC
         public bool                         childComplete;
         public bool                         isControllerComplete { get { return stateId.isExitState; } }
         /// <summary>
-        /// Complete only when the mask is exactly 0xFF and any completable child has finished. For
+        /// Complete only when the mask is exactly STATE_COMPLETE (0xFF) and any completable child has finished. For
         /// example, with components at indices 0 and 1 the mask holds only 0x03, so the remaining
         /// bits must be filled by other means for this to pass.
         /// </summary>
-        public bool                         isComplete           { get { return stateCompleteMask == 0xFF && (!childCompletable || childComplete); } }
+        public bool                         isComplete           { get { return stateCompleteMask == AIGlobal.STATE_COMPLETE && (!childCompletable || childComplete); } }
         /// <summary>
         /// Keeps the field layout fixed after the two bools.
         /// </summary>

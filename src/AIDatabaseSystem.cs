@@ -116,7 +116,7 @@ namespace BRANETEC {
       AIStateId id;
       // Starts with all eight low bits set; each completable component clears its own bit. For
       // example, completable components at indices 0 and 2 give 255 ^ 1 ^ 4 = 250.
-      int completeMask = 255;
+      int completeMask = AIGlobal.STATE_COMPLETE;
       if (state.isExitState) {
         id = AIStateId.exit;
       } else {
@@ -254,31 +254,31 @@ namespace BRANETEC {
       decider.evaluators = new UnsafeNativeArray<UtilityEvaluator>(desc.evaluators.Count, Allocator.Persistent);
       for (int i = 0; i < desc.evaluators.Count; i++) {
         UtilityDescEvaluator eval  = desc.evaluators[i];
-        UtilityEvaluator    utils = new UtilityEvaluator();
+        UtilityEvaluator    evaluator = new UtilityEvaluator();
 
-        utils.weight         = eval.weight;
-        utils.considerations = new UnsafeNativeArray<UtilityConsideration>(eval.considerations.Count, Allocator.Persistent);
-        for (int j = 0; j < utils.considerations.Length; j++) {
+        evaluator.weight         = eval.weight;
+        evaluator.considerations = new UnsafeNativeArray<UtilityConsideration>(eval.considerations.Count, Allocator.Persistent);
+        for (int j = 0; j < evaluator.considerations.Length; j++) {
           UtilityConsideration consideration = eval.considerations[j].CreateConsideration();
-          utils.considerations[j] = consideration;
+          evaluator.considerations[j] = consideration;
         }
 
         if (eval.decider != null) {
-          utils.result = EvaluatorResult.Decider;
+          evaluator.result = EvaluatorResult.Decider;
 
           var subDecider = new UtilityDecider();
           AddUtilityDecider(eval.decider, ref subDecider);
-          utils.decider = subDecider;
+          evaluator.decider = subDecider;
         } else if (eval.stateResult != null) {
-          utils.result      = EvaluatorResult.State;
-          utils.stateResult = eval.stateResult.id;
+          evaluator.result      = EvaluatorResult.State;
+          evaluator.stateResult = eval.stateResult.id;
         } else {
           // Each evaluator must lead to either a sub-decider or a state. The decider takes
           // precedence when both are set.
           throw new InvalidOperationException("No valid result for evaluator!");
         }
 
-        decider.evaluators[i] = utils;
+        decider.evaluators[i] = evaluator;
       }
     }
 

@@ -32,8 +32,7 @@ namespace BRANETEC
             if(ai != null)
             {
                 // Offers a fixed eight machine slots no matter how many the machine defines.
-                int machineParamCount = 8;
-                for(int i = 0; i < machineParamCount; i++)
+                for(int i = 0; i < AIGlobal.MACHINE_PARAMS_COUNT; i++)
                 {
                     ParameterDesc desc = new();
                     desc.isDatabaseParameter = false;

@@ -64,7 +64,7 @@ namespace BRANETEC
         /// A mask of all eight bits set counts as not completable; any other mask counts as
         /// completable.
         /// </summary>
-        public bool isCompletable => startingCompleteMask != 0b11111111;
+        public bool isCompletable => startingCompleteMask != AIGlobal.STATE_COMPLETE;
 
         /// <summary>
         /// Disposes each component, but not the list storage itself.

@@ -32,7 +32,7 @@ namespace BRANETEC.Unity
             var list = new ValueDropdownList<int>();
 
             // Four slots by default, eight when additional parameters are enabled.
-            var count = machineObject.additionalMachineParameters ? 8 : 4;
+            var count = machineObject.additionalMachineParameters ? AIGlobal.MACHINE_PARAMS_COUNT : AIGlobal.SHORT_MACHINE_PARAMS_COUNT;
             for (var index = 0; index < count; index++)
             {
                 list.Add(machineObject.GetParameterName(index), index);
