@@ -6,7 +6,7 @@ using GGUtil.Misc;
 namespace BRANETEC
 {
     /// <summary>
-    /// Extra parameter storage beyond the machine's own eight slots, held in up to four groups of
+    /// Extra parameter storage beyond the machine's own four slots, held in up to four groups of
     /// four.
     /// </summary>
     public struct AIAdditionalMachineParametersComp : IECSComponent

@@ -5,7 +5,7 @@ using GGECS;
 namespace BRANETEC
 {
     /// <summary>
-    /// These need to be structs or byte array comps copyable for NBurst to be able to copy into the Tuple of the System' state comp lookups.
+    /// These need to be structs or byte array comps copyable for Burst to be able to copy into the Tuple of the System' state comp lookups.
     /// </summary>
     public interface IAIStateComp : IAIStateBase { }
     public interface IAIStateBase : IECSComponent { }
@@ -19,7 +19,7 @@ namespace BRANETEC
     }
 
     /// <summary>
-    /// This is systems use only. ICompletableAIStateComp can never intentionally use this.
+    /// This is systems use only. IAICompletableStateComp can never intentionally use this.
     /// </summary>
     public struct AICompleteFor: IECSComponent
     {

@@ -7,7 +7,7 @@ using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
 using Unity.Jobs.LowLevel.Unsafe;
 
-//Doing the JobScheduler inilne for state specific componentSystems, we have to do this because we need to use the jobRanges to access our 
+//Doing the JobScheduler inline for state specific componentSystems, we have to do this because we need to use the jobRanges to access our 
 //desired entities off their entitiesByStateId count.
 //based on JobStruct in ECS code, but as an IJobData for custom specifying to the entitiesByStateId list order
 namespace BRANETEC
@@ -133,8 +133,7 @@ namespace BRANETEC
                 {
                     get
                     {
-                        var num = ECSComponentId.GetId<TS>().id - 1;
-                        return entities[num].Length;
+                        return entities[ECSComponentId.GetId<TS>().id - 1].Length;
                     }
                 }
 

@@ -10,28 +10,28 @@ namespace BRANETEC.Unity
     {
         public static FSMObject GetFSM(FSMId id)
         {
-            var result = Assets<AIObject>.TryGet(id.id, out var obj);
+            Assets<AIObject>.TryGet(id.id, out var obj);
             
             return obj as FSMObject;
         }
 
         public static UtilityObject GetUtility(UtilityId id)
         {
-            var result = Assets<AIObject>.TryGet(id.id, out var obj);
+            Assets<AIObject>.TryGet(id.id, out var obj);
 
             return obj as UtilityObject;
         }
 
         public static FSMStateObject GetFSMState(AIStateId id)
         {
-            var result = Assets<StateObjectBase>.TryGet(id.id, out var state);
+            Assets<StateObjectBase>.TryGet(id.id, out var state);
 
             return state as FSMStateObject;
         }
         
         public static UtilityStateObject GetUtilityState(AIStateId id)
         {
-            var result = Assets<StateObjectBase>.TryGet(id.id, out var state);
+            Assets<StateObjectBase>.TryGet(id.id, out var state);
 
             return state as UtilityStateObject;
         }
@@ -41,7 +41,7 @@ namespace BRANETEC.Unity
         /// </summary>
         public static StateObjectBase GetState(AIStateId id)
         {
-            var result = Assets<StateObjectBase>.TryGet(id.id, out var state);
+            Assets<StateObjectBase>.TryGet(id.id, out var state);
 
             return state;
         }

@@ -75,7 +75,7 @@ namespace BRANETEC.Unity
                     // An unregistered or null child still records the state through AddInvalid,
                     // keeping the entry instead of dropping it. Any child that is not an FSMObject
                     // is treated as a utility machine.
-                    if(Assets < AIObject>.TryGet(over.overrideChild, out var childHandle))
+                    if(Assets<AIObject>.TryGet(over.overrideChild, out var childHandle))
                     {
                         if(over.overrideChild is FSMObject)
                             ret.Add(new AIStateId(stateHandle.id), new FSMId(childHandle.id));

@@ -1,6 +1,6 @@
 namespace BRANETEC.Unity
 {
-    using System. Collections. Generic;
+    using System.Collections.Generic;
 
     using GGECS;
 
