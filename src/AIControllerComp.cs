@@ -83,7 +83,7 @@ namespace BRANETEC
         public bool                         childComplete;
         public bool                         isControllerComplete { get { return stateId.isExitState; } }
         /// <summary>
-        /// Complete only when the mask is exactly STATE_COMPLETE (0xFF) and any completable child has finished. For
+        /// Complete only when the mask is exactly 0xFF and any completable child has finished. For
         /// example, with components at indices 0 and 1 the mask holds only 0x03, so the remaining
         /// bits must be filled by other means for this to pass.
         /// </summary>
